@@ -220,7 +220,17 @@ namespace Alvefen.MferViewer.Drawing
                 return;
             }
 
-            g.DrawLines(p, lines.ToArray());
+            // Strokes without the world transform: under one that scales x and y differently, Mono's
+            // libgdiplus widens a 0-width pen along the stretched axis instead of keeping one pixel.
+            var points = lines.ToArray();
+            var state = g.Save();
+            using (var m = g.Transform)
+            {
+                m.TransformPoints(points);
+            }
+            g.ResetTransform();
+            g.DrawLines(p, points);
+            g.Restore(state);
         }
         /// <summary>
         /// 折れ線を描画

@@ -53,15 +53,13 @@ namespace Alvefen.MferViewer.Drawing
         private void Write_CrossReferenceTable(StreamWriter writer, List<Int64> ObjectPosArray)
         {
             writer.Write("xref\n");
-            // The count includes the free entry 0, so it equals the number of recorded offsets.
-            // The last entry added before this call is the xref offset itself, and it fills that
-            // extra slot.
+            // The count includes the free entry 0. The last recorded offset is the xref's own, so
+            // it takes that extra slot in the count and gets no entry.
             writer.Write("0 {0:D}\n", ObjectPosArray.Count);
             writer.Write("0000000000 65535 f \n");
-            foreach (Int64 pos in ObjectPosArray)
+            for (int i = 0; i < ObjectPosArray.Count - 1; i++)
             {
-                // The xref format expects 10-digit zero-padded offsets; {0:D} writes no padding.
-                writer.Write("{0:D} 00000 n \n", pos);
+                writer.Write("{0:D10} 00000 n \n", ObjectPosArray[i]);
             }
         }
 
@@ -83,8 +81,7 @@ namespace Alvefen.MferViewer.Drawing
             writer.Write("<< /Length {0:D} 0 R >>\n", ObjectPosArray.Count + 1);
             writer.Write("stream\n");
 
-            // This reads the FileStream position while the text may still sit in the writer's
-            // buffer, so the difference measures only what has been flushed.
+            // The writer flushes every write, so the FileStream position counts all text written.
             Int64 Contents_Size = fstream.Position;
 
             //座標系の初期化
@@ -117,7 +114,7 @@ namespace Alvefen.MferViewer.Drawing
         internal void JPGtoPDF(List<string> jpegFiles, string SaveName)
         {
             using (var fstream = File.Create(SaveName))
-            using (var writer = new StreamWriter(fstream))
+            using (var writer = new StreamWriter(fstream) { AutoFlush = true })
             {
                 JPGtoPDF(fstream, writer, jpegFiles, SaveName);
             }
@@ -137,7 +134,7 @@ namespace Alvefen.MferViewer.Drawing
             List<Int64> ObjectPosArray = new List<long>();
 
             // PDFバージョン宣言
-            writer.Write("%%PDF-1.2\n");
+            writer.Write("%PDF-1.2\n");
 
             // CatalogTree Root
             ObjectPosArray.Add(fstream.Position);
@@ -268,8 +265,7 @@ namespace Alvefen.MferViewer.Drawing
             writer.Write(">>\n");
             writer.Write("startxref\n");
             writer.Write("{0:D}\n", ObjectPosArray[ObjectPosArray.Count - 1]);
-            // "%%%%" is written literally here, unlike in a format call.
-            writer.Write("%%%%EOF\n");
+            writer.Write("%%EOF\n");
 
             Console.WriteLine("\nSuccess!");
 

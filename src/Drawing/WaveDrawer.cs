@@ -351,7 +351,7 @@ namespace Alvefen.MferViewer.Drawing
                     // Translating after the scale works in data units, so adding the strip mean
                     // shifts the trace by -Ave and centres it on the baseline.
                     g.TranslateTransform(0, wave_data.Ave);
-                    g.DrawLines(pen, wave_data.PolyLine);
+                    GraphicsExtension.DrawLines(g, pen, wave_data.PolyLine.ToList());
 
                     // lineMatrix is a copy, so moving it does not affect g until it is assigned
                     // back on the next pass.

@@ -1,9 +1,14 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using Alvefen.MferViewer.Forms.Component;
 
 namespace Alvefen.MferViewer.Forms
 {
+    /// <summary>
+    /// Shared base for the app's forms: static factory helpers that build preconfigured Windows Forms
+    /// controls so each dialog lays itself out in code.
+    /// </summary>
     class BaseForm : Form
     {
         /// <summary>
@@ -37,19 +42,17 @@ namespace Alvefen.MferViewer.Forms
             return btn;
         }
 
-        internal static Button CreateImgButton(Image img, int w, int h, Action action)
+        internal static ImageButton CreateImgButton(Image img, int w, int h, Action clicked)
         {
-            Button btn = new Button();
-            btn.Click += delegate(object s, EventArgs e)
+            ImageButton ret = new ImageButton();
+            ret.BaselineImage = img;
+            ret.Width = w;
+            ret.Height = h;
+            ret.Click += (s, i) =>
             {
-                action();
+                clicked.Invoke();
             };
-            // Zoom scales the image inside w by h and keeps its aspect ratio.
-            btn.BackgroundImageLayout = ImageLayout.Zoom;
-            btn.BackgroundImage = img;
-            btn.Width = w;
-            btn.Height = h;
-            return btn;
+            return ret;
         }
 
         internal static TextBox CreateTB(int width)
@@ -134,6 +137,66 @@ namespace Alvefen.MferViewer.Forms
         internal static RadioButton CreateRadioButton(string text)
         {
             return new RadioButton { Text = text, AutoSize = true };
+        }
+
+        /// <summary>
+        /// Returns an auto-sizing table with row by col AutoSize styles already added, so cells take
+        /// the size of their contents.
+        /// </summary>
+        protected static TableLayoutPanel CreateTable(int row, int col)
+        {
+            TableLayoutPanel t = new TableLayoutPanel();
+            t.SetAutoSizeRowCol(row, col);
+            return t;
+        }
+
+        /// <summary>
+        /// Fixed-width label with AutoSize off so TextAlign has room to act; an h of 0 keeps the
+        /// default height.
+        /// </summary>
+        protected static Label CreateFixedLabel(string txt, int w,ContentAlignment align, int h = 0)
+        {
+            Label l = new Label
+            {
+                Text = txt,
+                TextAlign = align,
+                AutoSize = false,
+                Width = w,
+            };
+            if (h != 0)
+            {
+                l.Height = h;
+            }
+            return l;
+        }
+
+        protected static GroupBox CreateGrp(string capiton)
+        {
+            GroupBox g = new GroupBox();
+            g.Text = capiton;
+            return g;
+        }
+
+        /// <summary>
+        /// w and h are accepted but ignored; the button always sizes to its text.
+        /// </summary>
+        protected static RadioButton CreateRadioButton(string txt, int w = 0, int h = 0)
+        {
+            RadioButton r = new RadioButton();
+            r.Text = txt;
+            r.AutoSize = true;
+            return r;
+        }
+
+        /// <summary>
+        /// As with radio buttons, w and h are ignored and the box auto-sizes.
+        /// </summary>
+        protected static CheckBox CreateChk(string txt, int w = 0, int h = 0)
+        {
+            CheckBox c = new CheckBox();
+            c.Text = txt;
+            c.AutoSize = true;
+            return c;
         }
     }
 }

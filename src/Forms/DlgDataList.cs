@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Drawing.Printing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Alvefen.MferViewer.Forms.Private;
 using Alvefen.MferViewer.Common;
 using Alvefen.MferViewer.Data;
 using System.IO;

@@ -1,4 +1,3 @@
-using Alvefen.MferViewer.Forms.Private;
 using Alvefen.MferViewer.Forms.Component;
 using System;
 using System.Collections.Generic;

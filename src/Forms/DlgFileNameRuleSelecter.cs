@@ -1,4 +1,3 @@
-using Alvefen.MferViewer.Forms.Private;
 using Alvefen.MferViewer.Data;
 using System.IO;
 using System.Drawing;

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Alvefen.Lib;
 
 namespace Alvefen.MferViewer.Forms {
     /// <summary>
@@ -46,7 +45,7 @@ namespace Alvefen.MferViewer.Forms {
             panelL.Pack();
             panelL.Dock = DockStyle.Bottom;
             panelL.FlowDirection = FlowDirection.RightToLeft;
-            Add(panelL);
+            this.Add(panelL);
 
             // RightToLeft flow places the first-added Cancel at the far right, with OK to its
             // left.
@@ -58,7 +57,7 @@ namespace Alvefen.MferViewer.Forms {
             FlowLayoutPanel panelL = new FlowLayoutPanel();
             panelL.Pack();
             panelL.Dock = DockStyle.Fill;
-            Add(panelL);
+            this.Add(panelL);
 
             FlowLayoutPanel panel = new FlowLayoutPanel();
             panel.Pack();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using System.Windows.Forms;
 using Alvefen.MferViewer.Common;
 

@@ -30,5 +30,14 @@ namespace Alvefen.MferViewer.Mfer
         VER = 0x02,
         OFF = 0x0D,
         CMP = 0x0E,
+
+        // Skipped by MferInfo.Load; their bytes are only chosen so that no other tag shares them.
+        HBP = 0x86,
+        DIA = 0x87,
+        SMK = 0x88,
+        DTA = 0x89,
+        DTI = 0x8A,
+        DCL = 0x8B,
+        NUM = 0x8C,
     }
 }
