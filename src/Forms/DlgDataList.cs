@@ -38,9 +38,9 @@ namespace Alvefen.MferViewer.Forms
         internal DlgDataList()
         {
             Init();
-            // Init must run first so _view exists. The list then loads on a background task, so
-            // the dialog can appear before the data has been read.
-            Task.Factory.StartNew(() => _view.InitDatas());
+            // Init must run first so _view exists. The list loads on a background task once the
+            // dialog is shown, so the window exists for InitDatas' Invoke and appears first.
+            Shown += (s, e) => Task.Factory.StartNew(() => _view.InitDatas());
         }
         /// <summary>
         /// 初期化処理

@@ -13,21 +13,19 @@ namespace Alvefen.MferViewer.Tests
     public class DataListTests : TestEnv
     {
         /// <summary>
-        /// The dialog loads its list on a background task; this waits for it and loads it again
-        /// where the task ran before the window existed.
+        /// Opens the list as FrmMain.ShowDataList does: the dialog is shown and loads its rows on a
+        /// background task, which this waits for.
         /// </summary>
         internal static DlgDataList OpenList(out DataListView view)
         {
             var dlg = new DlgDataList();
             view = Get<DataListView>(dlg, "_view");
-            var handle = dlg.Handle;
-            handle = view.Handle;
-            for (int i = 0; i < 30; i++)
+            dlg.Show();
+            for (int i = 0; i < 500 && view.DataSource == null; i++)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
-            view.InitDatas();
             return dlg;
         }
 
