@@ -348,9 +348,9 @@ namespace Alvefen.MferViewer.Drawing
                     // the value appear at 10 times Rate mm per unit.
                     g.ScaleTransform(polyScaleX, -1f / polyScaleY);
 
-                    // Translating after the scale works in data units, so adding the strip mean
-                    // shifts the trace by -Ave and centres it on the baseline.
-                    g.TranslateTransform(0, wave_data.Ave);
+                    // Translating after the scale works in data units, so taking away the strip
+                    // mean centres the trace on the baseline.
+                    g.TranslateTransform(0, -wave_data.Ave);
                     GraphicsExtension.DrawLines(g, pen, wave_data.PolyLine.ToList());
 
                     // lineMatrix is a copy, so moving it does not affect g until it is assigned

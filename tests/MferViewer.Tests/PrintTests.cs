@@ -4,9 +4,11 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Alvefen.MferViewer.Data;
 using Alvefen.MferViewer.Drawing;
 using Alvefen.MferViewer.Forms;
 using Alvefen.MferViewer.Forms.Component;
+using Alvefen.MferViewer.Mfer;
 using Xunit;
 
 namespace Alvefen.MferViewer.Tests
@@ -79,6 +81,27 @@ namespace Alvefen.MferViewer.Tests
             Size size;
             Assert.True(WavePixels(files.Last(), out size) > 0);
             Assert.Equal(new Size(3507, 2480), size);
+        }
+
+        [Fact]
+        public void EachStripDrawsItsTraceOnTheBaseline()
+        {
+            // Channel 1 is flat at 0 mV and channel 2 at 0.25 mV: both lie on their strips' baselines.
+            var flat = new[] { new short[60 * 250], Enumerable.Repeat((short)50, 60 * 250).ToArray() };
+            var drawer = new WaveDrawer(MferConverter.Load(FileNameRule.GetEP501(), Mwf("a.mwf", flat), "山田太郎"));
+            drawer.BuildSrc();
+            var dlg = new DlgDataList();
+            var rows = new List<int>[2];
+            for (int page = 0; page < 2; page++)
+            {
+                var file = ((List<string>)Call(dlg, "Jpg", drawer, Card, ImageFormat.Bmp, "bmp", page, false)).Single();
+                using (var bmp = new Bitmap(file))
+                {
+                    rows[page] = Enumerable.Range(0, bmp.Height).Where(y => bmp.GetPixel(bmp.Width / 2, y).ToArgb() == Color.Green.ToArgb()).ToList();
+                }
+            }
+            Assert.Equal(6, rows[0].Count);
+            Assert.Equal(rows[0], rows[1]);
         }
     }
 }
