@@ -31,6 +31,7 @@ namespace Alvefen.MferViewer.Common
             // ハッシュを求める
             SHA256CryptoServiceProvider crypto = new SHA256CryptoServiceProvider();
             byte[] crypbyte = crypto.ComputeHash(arrBase);
+            crypto.Dispose();
 
             // 16進文字列に変換
             StringBuilder crypresult = new StringBuilder();

@@ -11,17 +11,17 @@ namespace Alvefen.MferViewer.Data
         public long DataLengthPerSecond { get; private set; }
         public long DataLengthPerMinute { get; private set; }
         public long DataLengthPerHour { get; private set; }
-        public long MsPerData { get; private set; }
+        public float MsPerData { get; private set; }
 
         public long Ms2DataLength(long ms)
         {
             // Integer division; partial samples are truncated.
-            return ms / MsPerData;
+            return ms * Freq / 1000;
         }
 
         public long DataLength2Ms(long dataLength)
         {
-            return (MsPerData * dataLength);
+            return dataLength * 1000 / Freq;
         }
 
         internal DateTime SampletimeToDate(Inf inf, long sampletime)
@@ -36,9 +36,8 @@ namespace Alvefen.MferViewer.Data
             DataLengthPerSecond = freq;
             DataLengthPerMinute = DataLengthPerSecond * 60;
             DataLengthPerHour = DataLengthPerMinute * 60;
-            // Integer division: 1000 Hz gives 1 ms, 250 Hz gives 4 ms, 300 Hz gives 3 ms, and any
-            // rate above 1000 gives 0.
-            MsPerData = 1000 / freq;
+            // 1000 Hz gives 1 ms, 250 Hz gives 4 ms and 300 Hz gives 3.33 ms.
+            MsPerData = 1000f / freq;
         }
     }
 }

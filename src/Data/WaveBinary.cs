@@ -39,16 +39,17 @@ namespace Alvefen.MferViewer.Data
         protected void LoadBinary(long startPos)
         {
             System.IO.FileStream stream = null;
-            // Retries opening until it succeeds, so a file that can never be opened blocks this
-            // call forever.
+            // Retries opening a file that is in use for about a second, then lets the error through.
+            var tries = 0;
             while ( true )
             {
                 try
                 {
                     stream = new System.IO.FileStream(_path, FileMode.Open, FileAccess.Read);
                 }
-                catch
+                catch (IOException) when (++tries < 10)
                 {
+                    System.Threading.Thread.Sleep(100);
                     continue;
                 }
                 break;

@@ -267,8 +267,8 @@ namespace Alvefen.MferViewer.Drawing
         {
             lines.ForEach(l =>
             {
-                // Only empty lists are skipped here; a single-point list still reaches DrawLines.
-                if (l.Count == 0)
+                // GDI+ DrawLines needs at least two points, so shorter lists are skipped.
+                if (l.Count < 2)
                 {
                     return;
                 }
@@ -287,7 +287,7 @@ namespace Alvefen.MferViewer.Drawing
         {
             lines.ForEach(l =>
             {
-                if (l.Count == 0)
+                if (l.Count < 2)
                 {
                     return;
                 }

@@ -71,13 +71,13 @@ namespace Alvefen.MferViewer.Drawing
 
         /// <summary>
         /// 波形の拡大スケール
-        /// 通常は「0.1」なので、それに掛ける
+        /// 通常は「0.1」なので、それを振幅倍率で割る
         /// </summary>
         private float WaveScale
         {
             get
             {
-                return 0.1f * _rate;
+                return 0.1f / _rate;
             }
         }
 

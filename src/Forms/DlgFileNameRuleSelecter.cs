@@ -1,4 +1,5 @@
 using Alvefen.MferViewer.Data;
+using System.Linq;
 using System.IO;
 using System.Drawing;
 using System.Windows.Forms;
@@ -167,9 +168,13 @@ namespace Alvefen.MferViewer.Forms
             if (dlg_makefilerule.ShowDialog(this) != DialogResult.OK) return;
             var rule = dlg_makefilerule.Rule;
             var cb = _c_rule;
+            var old = cb.Items.Cast<ComboItem>().FirstOrDefault(i => i.Rule.RuleName == rule.RuleName);
             cb.Items.Add(new ComboItem() { Rule = rule });
             // Selecting the new rule fires Apply, which shows its HR for the sample name.
             cb.SelectedIndex = cb.Items.Count - 1;
+            // An overwritten rule replaces its old entry once it is no longer selected; Apply runs
+            // again, since removing an entry above the selection can show the removed one's HR.
+            if (old != null) { cb.Items.Remove(old); Apply(); }
         }
         /// <summary>
         /// ルールの削除

@@ -1,8 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Alvefen.MferViewer.Data;
 using Alvefen.MferViewer.Forms;
 using Alvefen.MferViewer.Forms.Component;
+using Alvefen.MferViewer.Mfer;
 using Xunit;
 
 namespace Alvefen.MferViewer.Tests
@@ -40,6 +46,41 @@ namespace Alvefen.MferViewer.Tests
                 // Past the end the zoom stops at the last full view.
                 comp.LeftClicked(300 * 250);
                 Assert.Equal(300 * 250 - visible, Get<long>(comp, "_exp_start"));
+            }
+        }
+
+        [Fact]
+        public void OverviewRowsHoldAMinuteAtAnyRateAndTheThumbReachesTheLastRow()
+        {
+            // 30 minutes at 300 Hz, a rate that does not divide 1000 ms.
+            var mwf = Mwf("A.mwf", Wave(30 * 60 * 300 / 250), ivl: new byte[] { 0, 0, 1, 44 });
+            var inf = MferConverter.Load(FileNameRule.GetEP501(), mwf, "山田太郎");
+            using (var main = new FrmMain())
+            {
+                Call(main, "OpenData", inf);
+                var comp = Get<CompWavePanel>(main, "_comp_panel");
+                var rows = Get<List<CompWaveSrc>>(comp, "_draw_src");
+                Assert.Equal(300 * 60, rows[1].StartSampletime);
+                Assert.Equal(new DateTime(2026, 12, 1, 9, 31, 0), rows[1].Start);
+
+                // The furthest the thumb can be dragged.
+                var scroll = Get<ScrollBar>(comp, "_scroll");
+                scroll.Value = scroll.Maximum - scroll.LargeChange + 1;
+                rows = Get<List<CompWaveSrc>>(comp, "_draw_src");
+                Assert.True(rows.Count < 30, "the recording is longer than the visible rows");
+                Assert.Equal(29 * 300 * 60, rows.Last().StartSampletime);
+            }
+        }
+
+        [Fact]
+        public void ALockedChannelFileFailsInsteadOfHanging()
+        {
+            var inf = Import("A.mwf", 60);
+            using (File.Open(inf.BinaryFileName(0), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                var load = Task.Run(() => new WaveBinary(inf, 0).GetData(0, 250));
+                Assert.True(((IAsyncResult)load).AsyncWaitHandle.WaitOne(10000), "the open gives up");
+                Assert.IsType<IOException>(load.Exception.InnerException);
             }
         }
 

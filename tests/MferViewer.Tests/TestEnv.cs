@@ -40,10 +40,11 @@ namespace Alvefen.MferViewer.Tests
         }
 
         /// <summary>
-        /// Writes a .mwf on the card: 250 Hz, 0.005 mV a unit, one second a block, samples[ch][i].
+        /// Writes a .mwf on the card: 250 Hz (or the given IVL), 0.005 mV a unit, 250 samples a block,
+        /// samples[ch][i].
         /// </summary>
         internal string Mwf(string name, short[][] samples, string patient = "山田太郎", string id = "P001",
-            bool little = false, int? wavBytes = null)
+            bool little = false, int? wavBytes = null, byte[] ivl = null)
         {
             int ch = samples.Length, len = samples[0].Length, blk = 250;
             Func<int, int, bool, byte[]> bytes = (v, n, le) =>
@@ -71,7 +72,7 @@ namespace Alvefen.MferViewer.Tests
             rec(MferTag.TIM, time.ToArray());
             rec(MferTag.PNM, Encoding.UTF8.GetBytes(patient));
             rec(MferTag.PID, Encoding.UTF8.GetBytes(id));
-            rec(MferTag.IVL, new byte[] { 1, 0xFD, 4 });
+            rec(MferTag.IVL, ivl ?? new byte[] { 1, 0xFD, 4 });
             rec(MferTag.SEN, new byte[] { 0, 0xFA, 5 });
             rec(MferTag.CHN, new byte[] { (byte)ch });
             rec(MferTag.BLK, num(blk, 2));

@@ -46,6 +46,7 @@ namespace Alvefen.MferViewer.Forms.Component {
       this.Add(_chk);
       _chk.AutoSize = true;
       _chk.CheckedChanged += (s, e) => SetEnabled();
+      SetEnabled();
 
       ResumeLayout();
     }

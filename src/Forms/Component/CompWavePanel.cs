@@ -67,7 +67,7 @@ namespace Alvefen.MferViewer.Forms.Component
             // range below.
             int delta = e.Delta > 0 ? -3 : 3;
             int v = _scroll.Value + delta;
-            if (v > _scroll.Maximum) { v = _scroll.Maximum; }
+            if (v > _scroll.Maximum - _scroll.LargeChange + 1) { v = _scroll.Maximum - _scroll.LargeChange + 1; }
             if (v < _scroll.Minimum) { v = _scroll.Minimum; }
             // Setting Value raises ValueChanged, which rebuilds and repaints; _start_row is
             // assigned here as well.
@@ -80,12 +80,13 @@ namespace Alvefen.MferViewer.Forms.Component
             if (_inf == null) { return; }
             var vc = VisibleRowCount;
             // Rows needed for the whole recording, less the rows that fit on screen, so the last
-            // row can reach the bottom; e.g. 10 rows of data with 13 visible clamps to 0.
+            // row can reach the bottom; e.g. 10 rows of data with 13 visible clamps to 0. The thumb
+            // stops LargeChange - 1 short of Maximum, so Maximum is raised by that much.
             var max = (_binary.Length / _line_data_len) + 1;
             max -= vc;
             if (max < 0) { max = 0; }
             _scroll.Minimum = 0;
-            _scroll.Maximum = (int)max;
+            _scroll.Maximum = (int)max + _scroll.LargeChange - 1;
         }
 
         void SizeChangeEvent(object sender, EventArgs e)
@@ -223,7 +224,7 @@ namespace Alvefen.MferViewer.Forms.Component
             // Clipped to the wave region so a highlight on rows scrolled off screen draws nothing
             // visible.
             var clip = new RectangleF(base_x + 1, WaveStartY, width - 2, height);
-            g.Clip = new Region(clip);
+            g.SetClip(clip);
       
             g.TranslateTransform(base_x, base_y);
             g.ScaleTransform(GUtil.ScaleX(width, _line_data_len), 1);
@@ -265,6 +266,7 @@ namespace Alvefen.MferViewer.Forms.Component
       
             g.ResetTransform();
             g.Clip = saved_clip;
+            saved_clip.Dispose();
         }
         void MouseClicked(object sender, MouseEventArgs e)
         {
@@ -314,7 +316,7 @@ namespace Alvefen.MferViewer.Forms.Component
                 _start_row = (int)start_row;
                 _scroll.Value = (int)start_row;
             }
-            else if (start > ep)
+            else if (start >= ep)
             {
                 // When the start lies below the visible rows, scrolls so that its row becomes the
                 // last one visible.

@@ -114,6 +114,7 @@ namespace Alvefen.MferViewer.Forms.Component
         {
             // Selected rows are painted in SelectionBackColor and others in white, with both
             // colours set alike so the grid's own highlight never overrides the flag.
+            if (e.RowIndex < 0) { return; }
             var color = _list[e.RowIndex].Selected ? SelectionBackColor : Color.White;
             var r = Rows[e.RowIndex];
             r.DefaultCellStyle.BackColor = color;

@@ -59,6 +59,7 @@ namespace Alvefen.MferViewer.Forms.Component
         void CellFormattingEvent(object sender, DataGridViewCellFormattingEventArgs e)
         {
             // Same colouring rule as the record list, keyed on each row's Selected flag.
+            if (e.RowIndex < 0) { return; }
             var color = _list[e.RowIndex].Selected ? SelectionBackColor: Color.White;
             var r = Rows[e.RowIndex];
             r.DefaultCellStyle.BackColor = color;

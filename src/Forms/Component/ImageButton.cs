@@ -43,7 +43,7 @@ namespace Alvefen.MferViewer.Forms.Component {
     void SetEvent() {
 
       EventHandler enter = (s, e) =>  _mask.Visible = true;
-      EventHandler leave = (s, e) => { _mask.Visible = false; ResetBackColor(); };
+      EventHandler leave = (s, e) => { _mask.Visible = false; BackColor = Color.LightGray; };
       // Shows on hover over the base and hides on leaving the mask, since the mask covers the base
       // while it is visible.
       _base.MouseHover += enter;
