@@ -10,14 +10,14 @@ namespace Alvefen.MferViewer.Common
         public static string DecUnicode(this string str)
         {
             var reg = new Regex(@"(\\u){1}[0-9a-fA-F]{4}");
-            MatchEvaluator replaceEvaluato = delegate(Match match)
+            MatchEvaluator replaceEvaluator = delegate(Match match)
             {
                 // GetBytes uses the machine byte order; Encoding.Unicode expects little-endian,
                 // which matches on x86.
                 var arrBase = BitConverter.GetBytes(Convert.ToUInt16(match.Groups[0].Value.Replace("\\u", ""), 16));
                 return Encoding.Unicode.GetString(arrBase);
             };
-            return reg.Replace(str, replaceEvaluato);
+            return reg.Replace(str, replaceEvaluator);
         }
 
         /// <summary>

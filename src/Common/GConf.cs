@@ -21,7 +21,7 @@ namespace Alvefen.MferViewer.Common
             DateTimeFont.Dispose();
             DatetimeBrush.Dispose();
             GridPen.Dispose();
-            GridPenDush.Dispose();
+            GridPenDash.Dispose();
             PrintFontL.Dispose();
             PrintFontM.Dispose();
             PrintFontS.Dispose();
@@ -49,7 +49,7 @@ namespace Alvefen.MferViewer.Common
 
         internal static readonly Color GridColor = Color.DarkGray;
         internal static readonly Pen GridPen = new Pen(GridColor, 0.0f);
-        internal static readonly Pen GridPenDush = new Pen(GridColor, 0.0f) { DashStyle = System.Drawing.Drawing2D.DashStyle.Dash };
+        internal static readonly Pen GridPenDash = new Pen(GridColor, 0.0f) { DashStyle = System.Drawing.Drawing2D.DashStyle.Dash };
 
         /// <summary>
         /// Falls back to a substitute font if this font is not installed.

@@ -52,9 +52,9 @@ namespace Alvefen.MferViewer.Drawing
             // 1インチ当たりのドット数(disp = pixel)
             float dpmm = DpiToDpmm(dpix);
 
-            // (dot/mm)/(ms/dot) = dot/ms
-            float msPerData = 40f / sri.MsPerData;
-            return dpmm / msPerData;
+            // 25 mm/s is 40 ms per mm, so (dot/mm)/(data/mm) = dot/data
+            float dataPerMm = 40f / sri.MsPerData;
+            return dpmm / dataPerMm;
         }
         /// <summary>
         /// 1mVを表示するのに必要なdot数

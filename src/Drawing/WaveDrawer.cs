@@ -323,7 +323,7 @@ namespace Alvefen.MferViewer.Drawing
                 // BuildSrc produced.
                 var s = _src[page];
                 var ch = s.Ch;
-                DrawInfomation(g, black_brush, ch, s);
+                DrawInformation(g, black_brush, ch, s);
 
                 // 波形領域の高さ　- はみ出し調整
                 int lineOffset = 31;
@@ -340,8 +340,8 @@ namespace Alvefen.MferViewer.Drawing
                     // 行ごとに10秒単位の経過時間を表記する
                     int idx = i++;
                     // The label is the seconds at the end of the strip: 10, 20, 30, and so on.
-                    int align = (idx + 1) * 10;
-                    g.DrawString(align.ToString(), captionFontS, black_brush, 251, 30, ContentAlignment.TopRight);
+                    int seconds = (idx + 1) * 10;
+                    g.DrawString(seconds.ToString(), captionFontS, black_brush, 251, 30, ContentAlignment.TopRight);
 
                     g.TranslateTransform(0, waveHeight);
                     // Negative y scale so a positive voltage goes up. Scaling by 1/WaveScale makes
@@ -377,7 +377,7 @@ namespace Alvefen.MferViewer.Drawing
         /// 個票情報を描画
         /// </summary>
         /// <param name="g"></param>
-        private void DrawInfomation(Graphics g, Brush brush, int page, SRC src)
+        private void DrawInformation(Graphics g, Brush brush, int ch, SRC src)
         {
             var saveMatrix = g.Transform; // 変形前のマトリクスを保存
 
@@ -450,7 +450,7 @@ namespace Alvefen.MferViewer.Drawing
 
             // 線
             Pen largePen = GConf.GridPen;
-            Pen normalPen = GConf.GridPenDush;
+            Pen normalPen = GConf.GridPenDash;
             int sx = WaveRegionWidth;
             int sy = WaveRegionHeight;
 

@@ -170,10 +170,10 @@ namespace Alvefen.MferViewer.Forms
             return l;
         }
 
-        protected static GroupBox CreateGrp(string capiton)
+        protected static GroupBox CreateGrp(string caption)
         {
             GroupBox g = new GroupBox();
-            g.Text = capiton;
+            g.Text = caption;
             return g;
         }
 

@@ -77,7 +77,7 @@ namespace Alvefen.MferViewer.Forms
         void CreateCenter()
         {
             _preview = new PrintPreviewPanel(_inf);
-            _preview.Initailazed += SetPageInfo;
+            _preview.Initialized += SetPageInfo;
             _preview.Dock = DockStyle.Fill;
             this.Add(_preview);
         }

@@ -27,7 +27,7 @@ namespace Alvefen.MferViewer.Forms
         class Row : DGVRow<Inf>
         {
             internal const string NLoadDate = "LoadDate";
-            internal const string NStarDate = "StartDate";
+            internal const string NStartDate = "StartDate";
             internal const string NPatientName = "PatientName";
             internal const string NPatientID = "PatientID";
             internal const string NSendDescription = "SendDescription";
@@ -127,7 +127,7 @@ namespace Alvefen.MferViewer.Forms
             var dgv = _view;
 
             _c_load_date = dgv.CreateTextCol("取込日時", Row.NLoadDate, 100);
-            _c_start_date = dgv.CreateTextCol("測定日時", Row.NStarDate, 100);
+            _c_start_date = dgv.CreateTextCol("測定日時", Row.NStartDate, 100);
 
             _c_patient_id = dgv.CreateTextCol("ID", Row.NPatientID, 100);
             _c_patient_name = dgv.CreateTextCol("患者名", Row.NPatientName, 100);

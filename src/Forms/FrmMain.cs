@@ -79,11 +79,11 @@ namespace Alvefen.MferViewer.Forms
     Control CreateTopLeft() {
       Panel p = new Panel(){Dock = DockStyle.Left,Width = 200};
       p.Add(CreateInfo());
-      p.Add(CreateFucntion());
+      p.Add(CreateFunction());
       return p;
     }
 
-    Control CreateFucntion() {
+    Control CreateFunction() {
       FlowLayoutPanel f = new FlowLayoutPanel() {Dock = DockStyle.Top };
       f.Pack();
       f.Add(CreateImgButton(Properties.Resources.ico_dataload,30,30,()=>ShowDataLoad()));

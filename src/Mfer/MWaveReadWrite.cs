@@ -70,8 +70,8 @@ namespace Alvefen.MferViewer.Mfer
         /// <param name="totalDataSz"></param>
         internal void ReadWrite(FileStream fs, MferInfo minf, int totalDataSz)
         {
-            int loopCount = minf.SeqCntPerFram;
-            int subChannels = minf.SampleCntPerBlock;
+            int loopCount = minf.SeqCntPerFrame;
+            int samplesPerBlock = minf.SampleCntPerBlock;
             int channels = minf.ChCount;
             MferEndian endian = minf.Endian;
             float offset = minf.Offset;
@@ -89,8 +89,8 @@ namespace Alvefen.MferViewer.Mfer
             }
             // Two bytes per sample; e.g. 10 frames × 100 samples × 3 channels needs 6000 bytes.
             // The long cast prevents overflow.
-            if (loopCount > 0 && subChannels > 0 && channels > 0
-                && (long)loopCount * subChannels * channels * 2 > totalDataSz)
+            if (loopCount > 0 && samplesPerBlock > 0 && channels > 0
+                && (long)loopCount * samplesPerBlock * channels * 2 > totalDataSz)
             {
                 throw new InvalidDataException("MFER wave data is shorter than its declared layout.");
             }
@@ -101,7 +101,7 @@ namespace Alvefen.MferViewer.Mfer
             int dataOffset = 0;
             for (int i = 0; i < loopCount; i++)
             {
-                for (int j = 0; j < subChannels; j++)
+                for (int j = 0; j < samplesPerBlock; j++)
                 {
                     for (int k = 0; k < channels; k++)
                     {

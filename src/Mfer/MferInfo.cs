@@ -63,7 +63,7 @@ namespace Alvefen.MferViewer.Mfer
         /// </summary>
         private int _seqCntPerFrame = 1;
         private int _sampleCntPerBlock = 1; // samples / ch * window
-        internal int SeqCntPerFram { get { return _seqCntPerFrame; } }
+        internal int SeqCntPerFrame { get { return _seqCntPerFrame; } }
         internal int SampleCntPerBlock { get { return _sampleCntPerBlock; } }
 
 

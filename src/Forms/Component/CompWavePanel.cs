@@ -131,7 +131,7 @@ namespace Alvefen.MferViewer.Forms.Component
             }
             _draw_src = draws;
         }
-        void PaintEvent(object senader, PaintEventArgs e)
+        void PaintEvent(object sender, PaintEventArgs e)
         {
             var  g = e.Graphics;
             g.Clear(Color.Black);
@@ -159,7 +159,7 @@ namespace Alvefen.MferViewer.Forms.Component
             m.Scale(sx, 1);
             g.Transform = m;
 
-            var pd = GConf.GridPenDush;
+            var pd = GConf.GridPenDash;
             // One dashed vertical line per 10 seconds; a 60 s row gets six.
             for (long x = 0; x < _line_data_len; x += msdl10s)
             {

@@ -53,7 +53,7 @@ namespace Alvefen.MferViewer.Forms.Component
                 _c_selected = CreateChk("", Row.NSelected, 30);
             }
             _c_load_date = CreateTextCol("取込日時", Row.NLoadDate, 100);
-            _c_start_date = CreateTextCol("測定日時", Row.NStarDate, 100);
+            _c_start_date = CreateTextCol("測定日時", Row.NStartDate, 100);
             _c_patient_id = CreateTextCol("ID", Row.NPatientID, 100);
             _c_patient_name = CreateTextCol("患者名", Row.NPatientName, 200);
             _c_send_status = CreateTextCol("送信状態", Row.NSendStatus, 100);
@@ -61,7 +61,7 @@ namespace Alvefen.MferViewer.Forms.Component
             var c2 = Conf2.Load();
             if (c2.External.Rsbase)
             {
-                _c_exported = CreateTextCol("出力状態", Row.NExorted, 100);
+                _c_exported = CreateTextCol("出力状態", Row.NExported, 100);
             }
         }
 
@@ -179,11 +179,11 @@ namespace Alvefen.MferViewer.Forms.Component
         {
             public const string NSelected = "Selected";
             internal const string NLoadDate = "LoadDate";
-            internal const string NStarDate = "StartDate";
+            internal const string NStartDate = "StartDate";
             internal const string NPatientName = "PatientName";
             internal const string NPatientID = "PatientID";
             internal const string NSendStatus = "SendStatus";
-            internal const string NExorted = "Exported";
+            internal const string NExported = "Exported";
             public bool Selected { get; set; }
         
             public string LoadDate { get; set; }

@@ -136,11 +136,11 @@ namespace Alvefen.MferViewer.Forms.Component
             var cy = GUtil.ToDotFromMillimeter(GridCellMM, DpiY);
             for (int i = 0; i * cx < Width; i++)
             {
-                g.DrawLine(i % 5 == 0 ? GConf.GridPen : GConf.GridPenDush, i * cx, WaveStartY, i * cx, bottom);
+                g.DrawLine(i % 5 == 0 ? GConf.GridPen : GConf.GridPenDash, i * cx, WaveStartY, i * cx, bottom);
             }
             for (int i = 0; base_y - i * cy >= WaveStartY; i++)
             {
-                var pen = i % 5 == 0 ? GConf.GridPen : GConf.GridPenDush;
+                var pen = i % 5 == 0 ? GConf.GridPen : GConf.GridPenDash;
                 g.DrawLine(pen, 0, base_y - i * cy, Width, base_y - i * cy);
                 g.DrawLine(pen, 0, base_y + i * cy, Width, base_y + i * cy);
             }

@@ -15,7 +15,7 @@ namespace Alvefen.MferViewer.Forms.Component
         /// <summary>
         /// Raised once the drawer's pages are built.
         /// </summary>
-        internal Action Initailazed;
+        internal Action Initialized;
         bool _built;
 
         internal WaveDrawer Drawer { get; private set; }
@@ -37,7 +37,7 @@ namespace Alvefen.MferViewer.Forms.Component
             if (_built) { return; }
             Drawer.BuildSrc();
             _built = true;
-            if (Initailazed != null) { Initailazed(); }
+            if (Initialized != null) { Initialized(); }
         }
 
         void PaintEvent(object sender, PaintEventArgs e)
