@@ -150,11 +150,11 @@ namespace Alvefen.MferViewer.Drawing
             {
                 var wave = new WaveBinary(_inf, i);
                 long dataLen = wave.Length;
-                long lineDataLen = PageDataLength;
+                long pageDataLen = PageDataLength;
                 // Pages per channel round up, so any remainder gets its own page. Example: 150 s
                 // of data makes 3 pages. This must match the page split in BuildSrc.
-                long cnt = dataLen / lineDataLen;
-                if (dataLen % lineDataLen > 0)
+                long cnt = dataLen / pageDataLen;
+                if (dataLen % pageDataLen > 0)
                     cnt++;
                 _page_cnt += (int)cnt;
             }
@@ -224,9 +224,6 @@ namespace Alvefen.MferViewer.Drawing
         {
             var page_data = new List<SRC>();
 
-            long lineDataLen = _sr.DataLengthPerSecond * 10;
-            long pageDataLen = _sr.DataLengthPerMinute;
-
             int ch = _inf.ChCount;
             for (int i = 0; i < ch; i++)
             {
@@ -237,7 +234,7 @@ namespace Alvefen.MferViewer.Drawing
                 // shorter, because GetData is asked for a full strip past the end.
                 while (stime < wave.Length)
                 {
-                    long etime = stime + pageDataLen;
+                    long etime = stime + PageDataLength;
                     if (etime > wave.Length)
                         etime = wave.Length;
 
@@ -250,8 +247,8 @@ namespace Alvefen.MferViewer.Drawing
                     while (stime < etime)
                     {
                         // get sample data
-                        float[] data = wave.GetData(stime, lineDataLen);
-                        stime += lineDataLen;
+                        float[] data = wave.GetData(stime, LineDataLength);
+                        stime += LineDataLength;
 
                         // ポイントに変換する
                         PointF[] p = new PointF[data.Length];
@@ -303,8 +300,7 @@ namespace Alvefen.MferViewer.Drawing
             // From here on, every coordinate is in millimetres.
             g.PageUnit = GraphicsUnit.Millimeter;
 
-            long lineDataLen = _sr.DataLengthPerSecond * 10;
-            float polyScaleX = (float)WaveRegionWidth / lineDataLen;
+            float polyScaleX = (float)WaveRegionWidth / LineDataLength;
             float polyScaleY = WaveScale;
 
             var captionFontL = GConf.PrintFontL;
@@ -341,7 +337,7 @@ namespace Alvefen.MferViewer.Drawing
                     int idx = i++;
                     // The label is the seconds at the end of the strip: 10, 20, 30, and so on.
                     int seconds = (idx + 1) * 10;
-                    g.DrawString(seconds.ToString(), captionFontS, black_brush, 251, 30, ContentAlignment.TopRight);
+                    g.DrawString(seconds.ToString(), captionFontS, black_brush, 251, WaveRegionHeight, ContentAlignment.TopRight);
 
                     g.TranslateTransform(0, waveHeight);
                     // Negative y scale so a positive voltage goes up. Scaling by 1/WaveScale makes

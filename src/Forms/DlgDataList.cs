@@ -570,7 +570,7 @@ namespace Alvefen.MferViewer.Forms
             int srcDpw     = 300;
             // Converts millimetres to dots at 300 dpi: 300 / 25.4 ≈ 11.81 dots per mm, so 297 mm
             // becomes 3507 dots.
-            float sw = (srcDpw / 25.4f);    // ペーパーサイズ 25.4で割ると何ドットになるかが計算できる
+            float sw = (srcDpw / GUtil.InchMM);    // ペーパーサイズ 25.4で割ると何ドットになるかが計算できる
             int w = (int)(size.Width *sw);
             int h = (int)(size.Height * sw);
             if (rotate)

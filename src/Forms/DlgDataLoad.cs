@@ -108,8 +108,8 @@ namespace Alvefen.MferViewer.Forms
         {
             // The base handler runs first so normal message handling is kept.
             base.WndProc(ref m);
-            // 537 is WM_DEVICECHANGE. The list is reread when a device arrives or is removed.
-            if (m.Msg == 537)
+            // The list is reread when a device arrives or is removed.
+            if (m.Msg == (int)WM.DEVICECHANGE)
             {  // DEVICECHANGE
                 DBT wparam = (DBT)(m.WParam.ToInt32());
                 switch (wparam)

@@ -183,7 +183,7 @@ namespace Alvefen.MferViewer.Forms
         {
             var name = SelectedRule.RuleName;
             // The two built-in rules cannot be deleted.
-            if (name== "デフォルト"||name == "EP501")
+            if (name == FileNameRule.NAME_DEFAULT || name == FileNameRule.NAME_EP501)
             {
                 MB.Error(this, "削除できません。");
                 return;

@@ -122,7 +122,7 @@ namespace Alvefen.MferViewer.Forms
                 return false;
             }
             // These names are refused outright, compared case-insensitively for the second one.
-            if (t == "デフォルト" || t.ToUpper() == "EP501")
+            if (t == FileNameRule.NAME_DEFAULT || t.ToUpper() == FileNameRule.NAME_EP501)
             {
                 MB.Error(this, t + "は名前に使用できません。", "Error");
                 return false;

@@ -1,5 +1,6 @@
 using Alvefen.MferViewer.Common;
 using Alvefen.MferViewer.Data;
+using Alvefen.MferViewer.Drawing;
 using Alvefen.MferViewer.Forms.Component;
 using System;
 using System.Collections.Generic;
@@ -169,7 +170,7 @@ namespace Alvefen.MferViewer.Forms
 
             var size = GConf.PaperSize;
             int dpi = 300;
-            float param = dpi / 25.4f;
+            float param = dpi / GUtil.InchMM;
             int width = (int)(size.Width * param);
             int height = (int)(size.Height * param);
 
