@@ -17,7 +17,7 @@ namespace Alvefen.MferViewer.Drawing
         internal static float ScaleX(int line_width, long line_data_len)
         {
             // A zero line_data_len gives infinity (float division), not an exception.
-            return (float)line_width / (float)line_data_len;
+            return (float)line_width / line_data_len;
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace Alvefen.MferViewer.Drawing
         {
             // Negative because screen y grows downward while a positive voltage must rise. A zero
             // mv gives infinity.
-            return (float)-(line_height / mv);
+            return -(line_height / mv);
         }
 
         /// <summary>

@@ -388,5 +388,6 @@ namespace Alvefen.MferViewer.Drawing
             path.CloseFigure();
 
             return path;
-        }    }
+        }
+    }
 }

@@ -88,7 +88,7 @@ namespace Alvefen.MferViewer.Drawing
         /// <returns></returns>
         internal int HorizontalMMtoDot(float mm)
         {
-            return (int)(GUtil.ToDotFromMillimeter(mm, _dpix) * _scale); ;
+            return (int)(GUtil.ToDotFromMillimeter(mm, _dpix) * _scale);
         }
         /// <summary>
         /// mmをドット数に変換
@@ -261,10 +261,9 @@ namespace Alvefen.MferViewer.Drawing
                             total += v;
                             // X is the sample index; Draw scales it so the whole line length fills
                             // the 250 mm width.
-                            p[j] = new PointF(j, (float)(v));
+                            p[j] = new PointF(j, v);
                         }
-                        var p0 = new Wave { PolyLine = p, Ave = (float)(total / p.Length) };
-                        src.Waves.Add(p0);
+                        src.Waves.Add(new Wave { PolyLine = p, Ave = (float)(total / p.Length) });
                     }
                 }
             }
@@ -290,9 +289,8 @@ namespace Alvefen.MferViewer.Drawing
                 g.ScaleTransform(_scale, _scale);
 
                 // 描画するデバイスのDPIからへんけいする
-                float dispDpiX = _dpix, dispDpiY = _dpiy;
-                float disp_scaleX = g.DpiX / dispDpiX;
-                float disp_scaleY = g.DpiY / dispDpiY;
+                float disp_scaleX = g.DpiX / _dpix;
+                float disp_scaleY = g.DpiY / _dpiy;
                 g.ScaleTransform(1f / disp_scaleX, 1f / disp_scaleY);
             }
 
@@ -303,8 +301,6 @@ namespace Alvefen.MferViewer.Drawing
             float polyScaleX = (float)WaveRegionWidth / LineDataLength;
             float polyScaleY = WaveScale;
 
-            var captionFontL = GConf.PrintFontL;
-            var captionFontM = GConf.PrintFontM;
             var captionFontS = GConf.PrintFontS;
             var pen = GConf.PrintWavePen;
 
@@ -373,7 +369,7 @@ namespace Alvefen.MferViewer.Drawing
         /// 個票情報を描画
         /// </summary>
         /// <param name="g"></param>
-        private void DrawInformation(Graphics g, Brush brush, int ch, SRC src)
+        private void DrawInformation(Graphics g, Brush textBrush, int ch, SRC src)
         {
             var saveMatrix = g.Transform; // 変形前のマトリクスを保存
 
@@ -383,8 +379,6 @@ namespace Alvefen.MferViewer.Drawing
             Font chFont = GConf.PrintFontL;
             Font captionFont = GConf.PrintFontM;
             Font smallFont = GConf.PrintFontS;
-
-            Brush textBrush = brush;
 
             g.TranslateTransform(-2, 0);
 

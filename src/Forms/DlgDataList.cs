@@ -341,13 +341,11 @@ namespace Alvefen.MferViewer.Forms
             var drawers = new List<WaveDrawer>();
             foreach (var inf in list)
             {
-                WaveDrawer drawer;
                 // A missing ID does not stop drawer creation. All records are checked before
                 // anything is written.
                 if (String.IsNullOrEmpty(inf.PatientID))
                 { hasNoPID = true; }
-                drawer = new WaveDrawer(inf);
-                drawers.Add(drawer);
+                drawers.Add(new WaveDrawer(inf));
             }
 
             var sb = new StringBuilder();
@@ -444,7 +442,6 @@ namespace Alvefen.MferViewer.Forms
         {
             var fname = "";
             var patient_id = inf.PatientID;
-            var kenban = inspection_name;
             var syaon = inf.StartDate.ToString("yyyy_MM_dd");
 
             // Retries until no file with the name exists in the output folder. The form is ID~8
@@ -454,7 +451,7 @@ namespace Alvefen.MferViewer.Forms
                 // Takes the first 8 hex characters of a GUID with its hyphens removed.
                 var guid = Guid.NewGuid().ToString().Replace("-","").Substring(0, 8);
                 //患者ID~印刷ID(固有8桁)~シャオン時点~検査項目~RSB.pdf
-                fname = patient_id + "~" + guid + "~" + syaon + "~" + kenban + "~RSB.pdf";
+                fname = patient_id + "~" + guid + "~" + syaon + "~" + inspection_name + "~RSB.pdf";
                 fname = Path.Combine(out_dir, fname);
             } while (File.Exists(fname));
 

@@ -111,7 +111,7 @@ namespace Alvefen.MferViewer.Forms
             // The list is reread when a device arrives or is removed.
             if (m.Msg == (int)WM.DEVICECHANGE)
             {  // DEVICECHANGE
-                DBT wparam = (DBT)(m.WParam.ToInt32());
+                DBT wparam = (DBT)m.WParam.ToInt32();
                 switch (wparam)
                 {
                     case DBT.DBT_DEVICEARRIVAL:

@@ -87,10 +87,8 @@ namespace Alvefen.MferViewer.Forms
         {
             var pn = new FlowLayoutPanel();
             pn.Pack();
-            var l1 = CreateLabel("");
-            var l2 = CreateLabel("");
-            _l_page = l1;
-            _l_total = l2;
+            _l_page = CreateLabel("");
+            _l_total = CreateLabel("");
             Action next = () => {
                 _preview.Drawer.Next();
                 _preview.Refresh();
@@ -106,9 +104,9 @@ namespace Alvefen.MferViewer.Forms
             b1.Width = 25;
             b2.Width = 25;
             pn.Add(b2);
-            pn.Add(l1);
+            pn.Add(_l_page);
             pn.Add(CreateLabel("/"));
-            pn.Add(l2);
+            pn.Add(_l_total);
             pn.Add(b1);
             return pn;
         }
@@ -124,7 +122,6 @@ namespace Alvefen.MferViewer.Forms
         {
             // Every page is rendered to a bitmap before Print starts, because PrintPageAll only
             // reads files from _printCache.
-            var pc = _preview.PageCount;
             using (var pd = new PrintDocument())
             using (var d = new PrintDialog())
             {
@@ -133,7 +130,6 @@ namespace Alvefen.MferViewer.Forms
                 pd.DocumentName = "printwaveall";
                 d.Document = pd;
                 if (d.ShowDialog() != DialogResult.OK) { return; }
-                var ch = _preview.Ch;
 
                 _printQ = new Queue<PrintAllInfo>();
 

@@ -70,7 +70,7 @@ namespace Alvefen.MferViewer.Forms
             InitDataView();
             FormBorderStyle = FormBorderStyle.SizableToolWindow;
             StartPosition = FormStartPosition.CenterParent;
-            Size = new Size(650, 300); ;
+            Size = new Size(650, 300);
             ResumeLayout();
         }
 

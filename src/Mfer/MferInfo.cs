@@ -299,7 +299,7 @@ namespace Alvefen.MferViewer.Mfer
             if (0 == typeOfInterval)
             {
                 // Volts to millivolts, so 1e-6 V becomes 0.001 mV per sample unit.
-                _mVoltPerData = (float)(dataOfInterval * 1000.0f);
+                _mVoltPerData = dataOfInterval * 1000.0f;
             }
         }
 

@@ -149,7 +149,7 @@ namespace Alvefen.MferViewer.Forms.Component
             // pixels.
             var sx = GUtil.ScaleX(LineWidth, _line_data_len);
             var msdl10s = _sr.Ms2DataLength(10 * 1000);
-            int sy = (this.Height);
+            int sy = this.Height;
             g.DrawLine(GConf.GridPen
                 , WaveStartX, LineHeight
                 , this.Width, LineHeight
@@ -216,10 +216,10 @@ namespace Alvefen.MferViewer.Forms.Component
         {
             if (_inf == null) { return; }
             var saved_clip = g.Clip;
-            int base_x = (WaveStartX);
+            int base_x = WaveStartX;
             int base_y = WaveStartY;
-            int width = (LineWidth);
-            int height = (WaveRegionHeight);
+            int width = LineWidth;
+            int height = WaveRegionHeight;
 
             // Clipped to the wave region so a highlight on rows scrolled off screen draws nothing
             // visible.
@@ -320,7 +320,7 @@ namespace Alvefen.MferViewer.Forms.Component
             {
                 // When the start lies below the visible rows, scrolls so that its row becomes the
                 // last one visible.
-                _start_row = (int)(start_row - (VisibleRowCount)) + 1;
+                _start_row = (int)(start_row - VisibleRowCount) + 1;
                 _scroll.Value = _start_row;
             }
             Refresh();

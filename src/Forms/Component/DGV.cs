@@ -50,8 +50,8 @@ namespace Alvefen.MferViewer.Forms.Component
         void SetNameHeaderWidth(DataGridViewColumn c, string header, string name, int width)
         {
             c.DataPropertyName = name;
-            c.Name = (name);
-            c.HeaderText = (header);
+            c.Name = name;
+            c.HeaderText = header;
             // A width of zero keeps the column's default width.
             if (width != 0)
             {
@@ -79,9 +79,9 @@ namespace Alvefen.MferViewer.Forms.Component
         {
             var c = new DataGridViewImageColumn();
             SetNameHeaderWidth(c, header, name, width);
-            c.ValuesAreIcons = (false);
+            c.ValuesAreIcons = false;
             c.ImageLayout = DataGridViewImageCellLayout.Zoom;
-            c.Description = ("watchlist");
+            c.Description = "watchlist";
             Columns.Add(c);
             return c;
         }

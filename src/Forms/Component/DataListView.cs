@@ -200,7 +200,7 @@ namespace Alvefen.MferViewer.Forms.Component
                 var date_format = "yyyy/MM/dd HH:mm";
                 LoadDate = inf.LoadDate.ToString(date_format);
                 StartDate = inf.StartDate.ToString(date_format);
-                PatientName = (inf.PatientName);
+                PatientName = inf.PatientName;
                 PatientID = inf.PatientID;
                 SendStatus = inf.Sended ? "送信済み" : "未送信";
                 // Export status depends on whether the PDF file currently exists.
