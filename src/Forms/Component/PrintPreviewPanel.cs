@@ -20,7 +20,6 @@ namespace Alvefen.MferViewer.Forms.Component
 
         internal WaveDrawer Drawer { get; private set; }
         internal int PageCount { get { return Drawer.PageCnt; } }
-        internal int Ch { get; set; }
 
         internal PrintPreviewPanel(Inf inf)
         {
