@@ -50,7 +50,7 @@ namespace Alvefen.MferViewer.Mfer
                             }
                         }
                     }
-                    inf.EndDate = inf.StartDate.AddMilliseconds(rw.DataLength * 1000.0 / inf.Freq);
+                    inf.EndDate = new SamplingRate(inf.Freq).SampletimeToDate(inf, rw.DataLength);
                 }
                 finally
                 {
